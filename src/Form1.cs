@@ -1349,6 +1349,8 @@ namespace DNP_211_Reader
                 toolStripMenuItem_Windows.Enabled = false;
 
                 timer1.Enabled = false;
+                read_flag = 0;
+                RxTxMutex.Mut = 0;
                 Modbus_Client.Close();
             }
             catch (SocketException ex)
@@ -1401,7 +1403,7 @@ namespace DNP_211_Reader
                             if (rdata[start_byte_addr + 1] == (0x84))
                             {
                                 toolStripStatusLabel_status.Text = "Status Command Fail, Code 0x" + rdata[start_byte_addr + 2].ToString("X2")
-                                                                    + ", " + Modbus_Error[rdata[start_byte_addr + 2]];
+                                                                    + ", " + Modbus_Error[rdata[start_byte_addr + 2] - 1];
                             }
                             else if (rdata[start_byte_addr + 1] == 0x04)
                             {
@@ -1463,7 +1465,7 @@ namespace DNP_211_Reader
                             {
                                 toolStripStatusLabel_status.Text = "Discretes Input Command Fail, Code 0x" + rdata[start_byte_addr + 2].ToString("X2")
                                                                     + ", Ref 0x" + di_ref.ToString("X4") + ", Cnt 0x" + di_cnt.ToString("X4")
-                                                                    + ", " + Modbus_Error[rdata[start_byte_addr + 2]];
+                                                                    + ", " + Modbus_Error[rdata[start_byte_addr + 2] - 1];
                                 read_flag = 4;
                             }
                             else if (rdata[start_byte_addr + 1] == 0x02)
@@ -1523,11 +1525,13 @@ namespace DNP_211_Reader
                                                         updating_ch = j + 1;
                                                     else
                                                         updating_ch = j;
+                                                    updating_slave = i;
+                                                    updating_byte = 0;
+                                                    updating_bit = 0;
                                                     read_flag = 2;
                                                 }
                                                 Outatation_Info[i] = ob;
                                                 i = Outatation_Info.Count;
-                                                j = ob.discretes_input.Count;
                                                 break;
                                             }
                                         }
@@ -1588,7 +1592,7 @@ namespace DNP_211_Reader
                             {
                                 toolStripStatusLabel_status.Text = "Input Registers Command Fail, Code 0x" + rdata[start_byte_addr + 2].ToString("X2")
                                                                     + ", Ref 0x" + ai_ref.ToString("X4") + ", Cnt 0x" + ai_cnt.ToString("X4")
-                                                                    + ", " + Modbus_Error[rdata[start_byte_addr + 2]];
+                                                                    + ", " + Modbus_Error[rdata[start_byte_addr + 2] - 1];
                                 read_flag = 6;
                             }
                             else if (rdata[start_byte_addr + 1] == 0x04)
@@ -1623,13 +1627,14 @@ namespace DNP_211_Reader
                                                     break;
                                                 }
                                             }
-                                            if (updating_startai != 0)
+                                            if (k < ob.input_registers[j].amount)
                                             {
                                                 updating_ch = j;
+                                                updating_slave = i;
+                                                updating_byte = 0;
                                                 read_flag = 4;
                                                 Outatation_Info[i] = ob;
                                                 i = Outatation_Info.Count;
-                                                j = ob.input_registers.Count;
                                                 break;
                                             }
                                             if (ai_ref >= modbus_ai_cnt)

@@ -19,6 +19,8 @@ namespace DNP_211_Reader.Tests
                 {
                     Ui.Import(form, config);
                     Ui.Menu(form, "toolStripMenuItem_Connect").PerformClick();
+                    // a poll that waits for a reply never asked for fails instead of hanging the tests
+                    Ui.Field<TcpClient>(form, "Modbus_Client").Client.ReceiveTimeout = 5000;
                     body(form, gateway);
                 });
             }

@@ -74,15 +74,20 @@ namespace DNP_211_Reader.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
-        // One tick of timer1, as the timer calls it.
+        // Ticks of timer1, as the timer calls it; a poll error ("Reading Timer N") fails the test.
         public static void Tick(Form1 form, int ticks)
         {
             MethodInfo tick = typeof(Form1).GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
-            for (int i = 0; i < ticks; i++)
-                tick.Invoke(form, new object[] { form, EventArgs.Empty });
+            bool failed = CloseDialog("Reading Timer", () =>
+            {
+                for (int i = 0; i < ticks && Field<System.Windows.Forms.Timer>(form, "timer1").Enabled; i++)
+                    tick.Invoke(form, new object[] { form, EventArgs.Empty });
+            });
+            if (failed)
+                throw new InvalidOperationException("the poll failed");
         }
 
-        // Runs act; while it runs, the dialog titled title is answered by answer. Returns whether it came.
+        // Runs act; while it runs, each dialog whose title starts with title is answered by answer. Returns whether one came.
         public static bool Dialog(string title, Action<Form> answer, Action act)
         {
             bool seen = false;
@@ -90,8 +95,8 @@ namespace DNP_211_Reader.Tests
             watch.Interval = 100;
             watch.Tick += (s, e) =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title && f.Visible);
-                if (dialog == null || seen)
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text.StartsWith(title) && f.Visible);
+                if (dialog == null)
                     return;
                 seen = true;
                 answer(dialog);
