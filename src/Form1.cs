@@ -758,7 +758,8 @@ namespace DNP_211_Reader
                                             outstation_block.addr = Convert.ToInt32(array_read_line[1], 10);
                                             outstation_block.idx = idx_count;
                                             outstation_block.status_flag = (byte)0;
-                                            idx_count++;
+                                            if (outstation_block.addr != 0)
+                                                idx_count++;
                                             flg_addr = true;
                                             break;
                                         case "data_16-bit_format":

@@ -56,6 +56,26 @@ namespace DNP_211_Reader.Tests
         }
 
         [Fact]
+        public void Import_AddressZeroBlockFirst_BindsDialogsAndWindowsMenuToTheirOutstations()
+        {
+            Ui.Run(form =>
+            {
+                string config = File.ReadAllText(Path.Combine(Ui.Dir, "two.toml"));
+                string path = Ui.Write("zero.toml", config.Insert(config.IndexOf("[[dnp3_outstation]]"),
+                    "[[dnp3_outstation]]\noutstation_address = 0\ndiscretes_input = []\ninput_registers = []\nholding_registers = []\n\n"));
+
+                bool failed = false;
+                Ui.Dialog("", dialog => { if (dialog.Text == "") { failed = true; dialog.Close(); } }, () => Ui.Import(form, path));
+
+                Assert.False(failed);
+                Assert.Equal(new[] { "10", "20" }, form.status_table.Rows.Cast<DataRow>().Select(r => (string)r["Outstation Id"]));
+                Ui.Menu(form, "toolStripMenuItem_Windows").DropDownItems[1].PerformClick();
+                Form2 dialog20 = form.MdiChildren.OfType<Form2>().Single(d => d.Text == "Outstation 20  Input Dialog");
+                Assert.Same(form.Outatation_Info[1].input_registers_table, dialog20.dataGridView_ai.DataSource);
+            });
+        }
+
+        [Fact]
         public void Import_BadConfig_SaysImportFailAndAddsNoOutstation()
         {
             Ui.Run(form =>

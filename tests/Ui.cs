@@ -87,7 +87,7 @@ namespace DNP_211_Reader.Tests
                 throw new InvalidOperationException("the poll failed");
         }
 
-        // Runs act; while it runs, each dialog whose title starts with title is answered by answer. Returns whether one came.
+        // Runs act; while it runs, each modal dialog whose title starts with title is answered by answer. Returns whether one came.
         public static bool Dialog(string title, Action<Form> answer, Action act)
         {
             bool seen = false;
@@ -95,7 +95,7 @@ namespace DNP_211_Reader.Tests
             watch.Interval = 100;
             watch.Tick += (s, e) =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text.StartsWith(title) && f.Visible);
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text.StartsWith(title) && f.Visible && f.Modal);
                 if (dialog == null)
                     return;
                 seen = true;
