@@ -28,7 +28,7 @@ namespace DNP_211_Reader
         IPEndPoint Host_IP;
         TcpClient Modbus_Client;
 
-        public List<_outstation_information_block> Outatation_Info = new List<_outstation_information_block>();
+        public List<_outstation_information_block> Outstation_Info = new List<_outstation_information_block>();
         int updating_slave;
         int updating_ch;
         int updating_byte;
@@ -108,7 +108,7 @@ namespace DNP_211_Reader
             Status_Form = new Form4();
             status_table.Clear();
             status_table.Columns.Clear();
-            Outatation_Info.Clear();
+            Outstation_Info.Clear();
             toolStripMenuItem_Windows.DropDownItems.Clear();
             toolStripMenuItem_Output.DropDownItems.Clear();
 
@@ -1113,7 +1113,7 @@ namespace DNP_211_Reader
                                     if (!(flg_dis && flg_ai && flg_ao && flg_addr))
                                         continue;
                                     if (outstation_block.addr != 0)
-                                        Outatation_Info.Add(outstation_block);
+                                        Outstation_Info.Add(outstation_block);
                                 } while (!(flg_dis && flg_ai && flg_ao && flg_addr));
                             }
                         }
@@ -1169,7 +1169,7 @@ namespace DNP_211_Reader
                         else if (readline.Substring(1, 13) == "modbus_server")
                         {
                             bool modbus_flag = false;
-                            bool modbu_ip_flag = false;
+                            bool modbus_ip_flag = false;
                             bool port_flag = false;
                             bool id_flag = false;
                             do
@@ -1214,7 +1214,7 @@ namespace DNP_211_Reader
                                             MessageBox.Show("Modbus TCP IP address format fail, line " + line_reading.ToString(), "Import Fail");
                                             return;
                                         }
-                                        modbu_ip_flag = true;
+                                        modbus_ip_flag = true;
                                         break;
                                     case "port":
                                         str_Modbus_Port = array_read_line[1];
@@ -1228,36 +1228,36 @@ namespace DNP_211_Reader
                                         break;
                                 };
 
-                            } while (!(modbus_flag && modbu_ip_flag && port_flag && id_flag));
+                            } while (!(modbus_flag && modbus_ip_flag && port_flag && id_flag));
                         }
 
                     }
                 }
                 reader.Close();
 
-                for (int i = 0; i < Outatation_Info.Count; i++)
+                for (int i = 0; i < Outstation_Info.Count; i++)
                 {
-                    int idx = Outatation_Info[i].idx;
+                    int idx = Outstation_Info[i].idx;
                     Slave_Form2[idx] = new Form2();
                     Slave_Form2[idx].MdiParent = this;
-                    Slave_Form2[idx].Text = "Outstation " + System.Convert.ToString(Outatation_Info[idx].addr, 10) + "  Input Dialog";
-                    Slave_Form2[idx].dataGridView_di.DataSource = Outatation_Info[idx].discretes_input_table;
-                    Slave_Form2[idx].dataGridView_ai.DataSource = Outatation_Info[idx].input_registers_table;
+                    Slave_Form2[idx].Text = "Outstation " + System.Convert.ToString(Outstation_Info[idx].addr, 10) + "  Input Dialog";
+                    Slave_Form2[idx].dataGridView_di.DataSource = Outstation_Info[idx].discretes_input_table;
+                    Slave_Form2[idx].dataGridView_ai.DataSource = Outstation_Info[idx].input_registers_table;
                     Slave_Form2[idx].Show();
 
                     Slave_Window[idx] = new ToolStripMenuItem();
-                    Slave_Window[idx].Text = "Outstation " + System.Convert.ToString(Outatation_Info[idx].addr, 10);
+                    Slave_Window[idx].Text = "Outstation " + System.Convert.ToString(Outstation_Info[idx].addr, 10);
                     Slave_Window[idx].Click += Slave_Window_Click;
                     this.toolStripMenuItem_Windows.DropDownItems.Add(Slave_Window[idx]);
 
-                    if (Outatation_Info[idx].holding_registers.Count != 0)
+                    if (Outstation_Info[idx].holding_registers.Count != 0)
                     {
                         Slave_Output[idx] = new ToolStripMenuItem();
-                        Slave_Output[idx].Text = "Outstation " + System.Convert.ToString(Outatation_Info[idx].addr, 10);
+                        Slave_Output[idx].Text = "Outstation " + System.Convert.ToString(Outstation_Info[idx].addr, 10);
                         Slave_Output[idx].Click += Slave_Output_Click;
                         this.toolStripMenuItem_Output.DropDownItems.Add(Slave_Output[idx]);
                     }
-                    status_table.Rows.Add(System.Convert.ToString(Outatation_Info[idx].addr, 10), "0");
+                    status_table.Rows.Add(System.Convert.ToString(Outstation_Info[idx].addr, 10), "0");
                 }
                 Status_Form.Show();
             }
@@ -1284,9 +1284,9 @@ namespace DNP_211_Reader
                     Slave_Form2[i].Dispose();
                     Slave_Form2[i] = new Form2();
                     Slave_Form2[i].MdiParent = this;
-                    Slave_Form2[i].Text = "Outstation " + System.Convert.ToString(Outatation_Info[i].addr, 10) + "  Input Dialog";
-                    Slave_Form2[i].dataGridView_di.DataSource = Outatation_Info[i].discretes_input_table;
-                    Slave_Form2[i].dataGridView_ai.DataSource = Outatation_Info[i].input_registers_table;
+                    Slave_Form2[i].Text = "Outstation " + System.Convert.ToString(Outstation_Info[i].addr, 10) + "  Input Dialog";
+                    Slave_Form2[i].dataGridView_di.DataSource = Outstation_Info[i].discretes_input_table;
+                    Slave_Form2[i].dataGridView_ai.DataSource = Outstation_Info[i].input_registers_table;
                     Slave_Form2[i].Show();
                 }
             }
@@ -1300,9 +1300,9 @@ namespace DNP_211_Reader
                 {
                     if (Output_Form3[i] != null)
                         Output_Form3[i].Dispose();
-                    Output_Form3[i] = new Form3(Outatation_Info[i], Host_IP, Modbus_Client);
+                    Output_Form3[i] = new Form3(Outstation_Info[i], Host_IP, Modbus_Client);
                     Output_Form3[i].MdiParent = this;
-                    Output_Form3[i].Text = "Outstation " + System.Convert.ToString(Outatation_Info[i].addr, 10) + "  Output Dialog";
+                    Output_Form3[i].Text = "Outstation " + System.Convert.ToString(Outstation_Info[i].addr, 10) + "  Output Dialog";
                     Output_Form3[i].Show();
                 }
             }
@@ -1411,13 +1411,13 @@ namespace DNP_211_Reader
                                 int i;
                                 int rdata_start_scan = start_byte_addr + 3;
                                 toolStripStatusLabel_status.Text = "Status Response OK";
-                                for (i = 0; i < Outatation_Info.Count; i++)
+                                for (i = 0; i < Outstation_Info.Count; i++)
                                 {
                                     _outstation_information_block ob = new _outstation_information_block();
-                                    ob = Outatation_Info[i];
+                                    ob = Outstation_Info[i];
                                     ob.status_flag = rdata[rdata_start_scan + (i * 2) + 1];
 
-                                    Outatation_Info[i] = ob;
+                                    Outstation_Info[i] = ob;
 
                                     status_table.Rows[i][1] = ob.status_flag;
                                 }
@@ -1474,10 +1474,10 @@ namespace DNP_211_Reader
                                 int i;
                                 int rdata_start_scan = start_byte_addr + 3;
                                 toolStripStatusLabel_status.Text = "Discretes Input Response OK";
-                                for (i = updating_slave; i < Outatation_Info.Count; i++)
+                                for (i = updating_slave; i < Outstation_Info.Count; i++)
                                 {
                                     _outstation_information_block ob = new _outstation_information_block();
-                                    ob = Outatation_Info[i];
+                                    ob = Outstation_Info[i];
                                     if (ob.discretes_input.Count != 0)
                                     {
                                         int j;
@@ -1531,8 +1531,8 @@ namespace DNP_211_Reader
                                                     updating_bit = 0;
                                                     read_flag = 2;
                                                 }
-                                                Outatation_Info[i] = ob;
-                                                i = Outatation_Info.Count;
+                                                Outstation_Info[i] = ob;
+                                                i = Outstation_Info.Count;
                                                 break;
                                             }
                                         }
@@ -1544,8 +1544,8 @@ namespace DNP_211_Reader
                                                 updating_ch = 0;
                                             }
                                         }
-                                        if (i < Outatation_Info.Count)
-                                            Outatation_Info[i] = ob;
+                                        if (i < Outstation_Info.Count)
+                                            Outstation_Info[i] = ob;
                                     }
                                 }
                             }
@@ -1602,10 +1602,10 @@ namespace DNP_211_Reader
                                 int rdata_start_scan = start_byte_addr + 3;
                                 int readbytecnt = rdata[start_byte_addr + 2];
                                 toolStripStatusLabel_status.Text = "Input Registers Response OK";
-                                for (i = updating_slave; i < Outatation_Info.Count; i++)
+                                for (i = updating_slave; i < Outstation_Info.Count; i++)
                                 {
                                     _outstation_information_block ob = new _outstation_information_block();
-                                    ob = Outatation_Info[i];
+                                    ob = Outstation_Info[i];
                                     if (ob.input_registers.Count != 0)
                                     {
                                         int j;
@@ -1634,8 +1634,8 @@ namespace DNP_211_Reader
                                                 updating_slave = i;
                                                 updating_byte = 0;
                                                 read_flag = 4;
-                                                Outatation_Info[i] = ob;
-                                                i = Outatation_Info.Count;
+                                                Outstation_Info[i] = ob;
+                                                i = Outstation_Info.Count;
                                                 break;
                                             }
                                             if (ai_ref >= modbus_ai_cnt)
@@ -1648,8 +1648,8 @@ namespace DNP_211_Reader
                                                 updating_slave = 0;
                                                 updating_airows = 0;
                                                 read_flag = 6;
-                                                Outatation_Info[i] = ob;
-                                                i = Outatation_Info.Count;
+                                                Outstation_Info[i] = ob;
+                                                i = Outstation_Info.Count;
                                                 j = ob.input_registers.Count;
                                                 break;
                                             }
@@ -1662,8 +1662,8 @@ namespace DNP_211_Reader
                                                 updating_ch = 0;
                                             }
                                         }
-                                        if (i < Outatation_Info.Count)
-                                            Outatation_Info[i] = ob;
+                                        if (i < Outstation_Info.Count)
+                                            Outstation_Info[i] = ob;
                                     }
                                 }
                             }

@@ -44,7 +44,7 @@ namespace DNP_211_Reader.Tests
                 Assert.False(Ui.Menu(form, "toolStripMenuItem_Connect").Enabled);
                 Assert.True(Ui.Menu(form, "toolStripMenuItem_Disconnect").Enabled);
                 Assert.True(Ui.Menu(form, "toolStripMenuItem_Output").Enabled);
-                Form1._outstation_information_block ob10 = form.Outatation_Info[0], ob20 = form.Outatation_Info[1];
+                Form1._outstation_information_block ob10 = form.Outstation_Info[0], ob20 = form.Outstation_Info[1];
 
                 Ui.Pump(15000, () => Convert.ToString(ob20.input_registers_table.Rows[2]["Value"]) == "1000");
 
@@ -71,8 +71,8 @@ namespace DNP_211_Reader.Tests
                 Ui.Menu(form, "toolStripMenuItem_Windows").DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Outstation 20").PerformClick();
                 Form2 after = form.MdiChildren.OfType<Form2>().Single(f => f.Text == "Outstation 20  Input Dialog");
                 Assert.NotSame(before, after);
-                Assert.Same(form.Outatation_Info[1].discretes_input_table, after.dataGridView_di.DataSource);
-                Assert.Same(form.Outatation_Info[1].input_registers_table, after.dataGridView_ai.DataSource);
+                Assert.Same(form.Outstation_Info[1].discretes_input_table, after.dataGridView_di.DataSource);
+                Assert.Same(form.Outstation_Info[1].input_registers_table, after.dataGridView_ai.DataSource);
             });
         }
 

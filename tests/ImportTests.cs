@@ -71,7 +71,7 @@ namespace DNP_211_Reader.Tests
                 Assert.Equal(new[] { "10", "20" }, form.status_table.Rows.Cast<DataRow>().Select(r => (string)r["Outstation Id"]));
                 Ui.Menu(form, "toolStripMenuItem_Windows").DropDownItems[1].PerformClick();
                 Form2 dialog20 = form.MdiChildren.OfType<Form2>().Single(d => d.Text == "Outstation 20  Input Dialog");
-                Assert.Same(form.Outatation_Info[1].input_registers_table, dialog20.dataGridView_ai.DataSource);
+                Assert.Same(form.Outstation_Info[1].input_registers_table, dialog20.dataGridView_ai.DataSource);
             });
         }
 
@@ -83,7 +83,7 @@ namespace DNP_211_Reader.Tests
                 bool failed = Ui.CloseDialog("Import Fail", () => Ui.Import(form, Path.Combine(Ui.Dir, "bad.toml")));
 
                 Assert.True(failed);
-                Assert.Empty(form.Outatation_Info);
+                Assert.Empty(form.Outstation_Info);
                 Assert.Empty(form.MdiChildren);
                 Assert.Empty(Ui.Menu(form, "toolStripMenuItem_Windows").DropDownItems);
             });

@@ -45,8 +45,8 @@ namespace DNP_211_Reader.Tests
             {
                 Ui.Tick(form, 18);
 
-                Assert.Equal(Enumerable.Range(100000, points10).Select(v => v.ToString()), Column(form.Outatation_Info[0].input_registers_table));
-                Assert.Equal(Enumerable.Range(500, 10).Select(v => v.ToString()), Column(form.Outatation_Info[1].input_registers_table));
+                Assert.Equal(Enumerable.Range(100000, points10).Select(v => v.ToString()), Column(form.Outstation_Info[0].input_registers_table));
+                Assert.Equal(Enumerable.Range(500, 10).Select(v => v.ToString()), Column(form.Outstation_Info[1].input_registers_table));
                 Assert.Equal("Input Registers Response OK", Ui.Status(form));
             });
         }
@@ -60,8 +60,8 @@ namespace DNP_211_Reader.Tests
             {
                 Ui.Tick(form, 18);
 
-                Assert.Equal(inputs.Take(1500).Select(v => v.ToString()), Column(form.Outatation_Info[0].discretes_input_table));
-                Assert.Equal(inputs.Skip(1500).Select(v => v.ToString()), Column(form.Outatation_Info[1].discretes_input_table));
+                Assert.Equal(inputs.Take(1500).Select(v => v.ToString()), Column(form.Outstation_Info[0].discretes_input_table));
+                Assert.Equal(inputs.Skip(1500).Select(v => v.ToString()), Column(form.Outstation_Info[1].discretes_input_table));
                 Assert.Equal("Discretes Input Response OK", Ui.Status(form));
             });
         }
