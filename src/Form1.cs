@@ -757,7 +757,7 @@ namespace DNP_211_Reader
                                         case "outstation_address":
                                             outstation_block.addr = Convert.ToInt32(array_read_line[1], 10);
                                             outstation_block.idx = idx_count;
-                                            outstation_block.status_flag = (byte)0;
+                                            outstation_block.status_flag = 0;
                                             if (outstation_block.addr != 0)
                                                 idx_count++;
                                             flg_addr = true;
@@ -1396,7 +1396,7 @@ namespace DNP_211_Reader
                         read_flag = 1;
                         break;
                     case 1:
-                        EndPoint ep1 = (EndPoint)Host_IP;
+                        EndPoint ep1 = Host_IP;
                         Modbus_Client.Client.ReceiveFrom(rdata, ref ep1);
                         RxTxMutex.Mut--;
                         if (rdata[start_byte_addr] == 1)
@@ -1413,8 +1413,7 @@ namespace DNP_211_Reader
                                 toolStripStatusLabel_status.Text = "Status Response OK";
                                 for (i = 0; i < Outstation_Info.Count; i++)
                                 {
-                                    _outstation_information_block ob = new _outstation_information_block();
-                                    ob = Outstation_Info[i];
+                                    _outstation_information_block ob = Outstation_Info[i];
                                     ob.status_flag = rdata[rdata_start_scan + (i * 2) + 1];
 
                                     Outstation_Info[i] = ob;
@@ -1457,7 +1456,7 @@ namespace DNP_211_Reader
                             break;
                         }
 
-                        EndPoint epdi = (EndPoint)Host_IP;
+                        EndPoint epdi = Host_IP;
                         Modbus_Client.Client.ReceiveFrom(rdata, ref epdi);
                         RxTxMutex.Mut--;
                         if (rdata[start_byte_addr] == 1)
@@ -1476,8 +1475,7 @@ namespace DNP_211_Reader
                                 toolStripStatusLabel_status.Text = "Discretes Input Response OK";
                                 for (i = updating_slave; i < Outstation_Info.Count; i++)
                                 {
-                                    _outstation_information_block ob = new _outstation_information_block();
-                                    ob = Outstation_Info[i];
+                                    _outstation_information_block ob = Outstation_Info[i];
                                     if (ob.discretes_input.Count != 0)
                                     {
                                         int j;
@@ -1584,7 +1582,7 @@ namespace DNP_211_Reader
                             read_flag = 6;
                             break;
                         }
-                        EndPoint epai = (EndPoint)Host_IP;
+                        EndPoint epai = Host_IP;
                         Modbus_Client.Client.ReceiveFrom(rdata, ref epai);
                         RxTxMutex.Mut--;
                         if (rdata[start_byte_addr] == 1)
@@ -1604,8 +1602,7 @@ namespace DNP_211_Reader
                                 toolStripStatusLabel_status.Text = "Input Registers Response OK";
                                 for (i = updating_slave; i < Outstation_Info.Count; i++)
                                 {
-                                    _outstation_information_block ob = new _outstation_information_block();
-                                    ob = Outstation_Info[i];
+                                    _outstation_information_block ob = Outstation_Info[i];
                                     if (ob.input_registers.Count != 0)
                                     {
                                         int j;

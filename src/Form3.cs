@@ -133,7 +133,7 @@ namespace DNP_211_Reader
                 }
                 RxTxMutex.Mut++;
                 byte[] rdata = new byte[260];
-                EndPoint ep = (EndPoint)Host_IP;
+                EndPoint ep = Host_IP;
                 Modbus_Client.Client.SendTo(wi.ToArray(), Host_IP);
                 Modbus_Client.Client.ReceiveFrom(rdata, ref ep);
                 if (rdata[7] != function_code)
