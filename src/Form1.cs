@@ -432,32 +432,32 @@ namespace DNP_211_Reader
                     {
                         case 1:
                             dt.Rows[updating_airows++][2] = rdata[startidx + 1].ToString("X2");
-                            dt.Rows[updating_airows][3] = (BitConverter.ToString(Enumerable.Take(Enumerable.Skip(rdata, startidx + 2), 4).ToArray())).Replace("-", " ");
+                            dt.Rows[updating_airows][3] = BitConverter.ToString(rdata.Skip(startidx + 2).Take(4).ToArray()).Replace("-", " ");
                             dt.Rows[updating_airows++][2] = System.Convert.ToInt32(ByteArrayToString(rdata, startidx + 2, 4, ob_format_32), 16).ToString();
                             break;
                         case 2:
                             dt.Rows[updating_airows++][2] = rdata[startidx + 1].ToString("X2");
-                            dt.Rows[updating_airows][3] = (BitConverter.ToString(Enumerable.Take(Enumerable.Skip(rdata, startidx + 2), 2).ToArray())).Replace("-", " ");
+                            dt.Rows[updating_airows][3] = BitConverter.ToString(rdata.Skip(startidx + 2).Take(2).ToArray()).Replace("-", " ");
                             dt.Rows[updating_airows++][2] = System.Convert.ToInt16(ByteArrayToString(rdata, startidx + 2, 2, ob_format_16), 16).ToString();
                             break;
                         case 3:
-                            dt.Rows[updating_airows][3] = (BitConverter.ToString(Enumerable.Take(Enumerable.Skip(rdata, startidx), 4).ToArray())).Replace("-", " ");
+                            dt.Rows[updating_airows][3] = BitConverter.ToString(rdata.Skip(startidx).Take(4).ToArray()).Replace("-", " ");
                             dt.Rows[updating_airows++][2] = System.Convert.ToInt32(ByteArrayToString(rdata, startidx, 4, ob_format_32), 16).ToString();
                             break;
                         case 4:
-                            dt.Rows[updating_airows][3] = (BitConverter.ToString(Enumerable.Take(Enumerable.Skip(rdata, startidx), 2).ToArray())).Replace("-", " ");
+                            dt.Rows[updating_airows][3] = BitConverter.ToString(rdata.Skip(startidx).Take(2).ToArray()).Replace("-", " ");
                             dt.Rows[updating_airows++][2] = System.Convert.ToInt16(ByteArrayToString(rdata, startidx, 2, ob_format_16), 16).ToString();
                             break;
                         case 5:
                             dt.Rows[updating_airows++][2] = rdata[startidx + 1].ToString("X2");
                             var fbyte = ByteArrayToByteArray(rdata, startidx + 2, 4, ob_format_32);
-                            dt.Rows[updating_airows][3] = (BitConverter.ToString(Enumerable.Take(Enumerable.Skip(rdata, startidx + 2), 4).ToArray())).Replace("-", " ");
+                            dt.Rows[updating_airows][3] = BitConverter.ToString(rdata.Skip(startidx + 2).Take(4).ToArray()).Replace("-", " ");
                             dt.Rows[updating_airows++][2] = System.BitConverter.ToSingle(fbyte, 0).ToString("F1");
                             break;
                         case 6:
                             dt.Rows[updating_airows++][2] = rdata[startidx + 1].ToString("X2");
                             var dbyte = ByteArrayToByteArray(rdata, startidx + 2, 8, ob_format_64);
-                            dt.Rows[updating_airows][3] = (BitConverter.ToString(Enumerable.Take(Enumerable.Skip(rdata, startidx + 2), 8).ToArray())).Replace("-", " ");
+                            dt.Rows[updating_airows][3] = BitConverter.ToString(rdata.Skip(startidx + 2).Take(8).ToArray()).Replace("-", " ");
                             dt.Rows[updating_airows++][2] = System.BitConverter.ToDouble(dbyte, 0).ToString("F1");
                             break;
                         default:
@@ -477,13 +477,13 @@ namespace DNP_211_Reader
                         case 3:
                             dt.Rows[updating_airows++][2] = rdata[startidx + 1].ToString("X2");
                             var fbyte = ByteArrayToByteArray(rdata, startidx + 2, 4, ob_format_32);
-                            dt.Rows[updating_airows][3] = (BitConverter.ToString(Enumerable.Take(Enumerable.Skip(rdata, startidx + 2), 4).ToArray())).Replace("-", " ");
+                            dt.Rows[updating_airows][3] = BitConverter.ToString(rdata.Skip(startidx + 2).Take(4).ToArray()).Replace("-", " ");
                             dt.Rows[updating_airows++][2] = System.BitConverter.ToSingle(fbyte, 0).ToString("F1");
                             break;
                         case 4:
                             dt.Rows[updating_airows++][2] = rdata[startidx + 1].ToString("X2");
                             var dbyte = ByteArrayToByteArray(rdata, startidx + 2, 8, ob_format_64);
-                            dt.Rows[updating_airows][3] = (BitConverter.ToString(Enumerable.Take(Enumerable.Skip(rdata, startidx + 2), 8).ToArray())).Replace("-", " ");
+                            dt.Rows[updating_airows][3] = BitConverter.ToString(rdata.Skip(startidx + 2).Take(8).ToArray()).Replace("-", " ");
                             dt.Rows[updating_airows++][2] = System.BitConverter.ToDouble(dbyte, 0).ToString("F1");
                             break;
                         default:
