@@ -81,9 +81,9 @@ namespace DNP_211_Reader
             "Negative_Acknowledge",                   //0x07
             "Memory_Parity",                          //0x08
             "Not_Defined",                            //0x09
-            "Gateway_Path",                           //0x10
-            "Gateway_Target",                         //0x11
-            "Max"                                     //0x12
+            "Gateway_Path",                           //0x0A
+            "Gateway_Target",                         //0x0B
+            "Max"                                     //0x0C
         };
 
         public Form1()
