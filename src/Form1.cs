@@ -1277,7 +1277,7 @@ namespace DNP_211_Reader
         private void Slave_Window_Click(object sender, EventArgs e)
         {
             int i = 0;
-            for (i = 0; i < 32; i++)
+            for (i = 0; i < Slave_Window.Length; i++)
             {
                 if (sender == Slave_Window[i])
                 {
@@ -1294,7 +1294,7 @@ namespace DNP_211_Reader
         private void Slave_Output_Click(object sender, EventArgs e)
         {
             int i = 0;
-            for (i = 0; i < 32; i++)
+            for (i = 0; i < Slave_Output.Length; i++)
             {
                 if (sender == Slave_Output[i])
                 {
