@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DNP_211_Reader.Tests
 {
-    // The network jobs, through the gateway's stand-in on 127.0.0.1:502.
+    // Connect, the poll, the Status and Windows menus, Output Dialog writes and Disconnect, through the gateway's stand-in on 127.0.0.1:502.
     public class GatewayTests
     {
         internal static void Connected(string config, string values, Action<Form1, StandIn> body)
