@@ -711,7 +711,7 @@ namespace DNP_211_Reader
                                 outstation_block.format_16 = 0;
                                 outstation_block.format_32 = 0;
                                 outstation_block.format_64 = 0;
-                                if (outstation_block.input_registers_table != null)
+                                if (outstation_block.discretes_input_table != null)
                                 {
                                     outstation_block.discretes_input_table.Columns.Add("Label");
                                     outstation_block.discretes_input_table.Columns.Add("Index");
